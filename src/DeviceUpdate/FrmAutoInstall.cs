@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Xml;
+using System.Collections.Generic;
+
+namespace DeviceUpdate
+{
+	/// <summary>
+	/// Downloads and installs the applications listed for this device.
+	/// </summary>
+	public class FrmAutoInstall : System.Windows.Forms.Form
+	{
+		#region Windows Form Designer generated code
+
+		/// <summary>
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components;
+
+		private System.Windows.Forms.MainMenu mainMenu1;
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if (components != null) 
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+            this.mainMenu1 = new System.Windows.Forms.MainMenu();
+            this.SuspendLayout();
+            // 
+            // FrmAutoInstall
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
+            this.ClientSize = new System.Drawing.Size(240, 268);
+            this.ControlBox = false;
+            this.Menu = this.mainMenu1;
+            this.MinimizeBox = false;
+            this.Name = "FrmAutoInstall";
+            this.Text = "Device Update";
+            this.Load += new System.EventHandler(this.FrmAutoInstall_Load);
+            this.Closed += new System.EventHandler(this.FrmAutoInstall_Closed);
+            this.ResumeLayout(false);
+
+		}
+        #endregion
+
+
+		/// <summary>
+		/// Used for Parsing the XML Config file
+		/// </summary>
+		private System.Xml.XmlDocument xmlDocument = new XmlDocument();
+
+
+		public FrmAutoInstall()
+		{
+			InitializeComponent();
+		}
+
+        private void FrmAutoInstall_Load(object sender, System.EventArgs e)
+        {
+            FrmStatus f = new FrmStatus();
+            f.SetProgress1Max(3);
+            f.Show();
+            Application.DoEvents();
+
+            f.SetLabel1("Loading autoinstall data... Please Wait...");
+
+            string serialNumber = CoreDLL.GetUniqueID();
+
+            string xml = FileDownloadManager.DownloadToString(
+                "http://updates.example/deviceupdate/client/autoinstall.xml?deviceid=" + serialNumber);
+
+            if (xml.StartsWith("<?xml version"))
+            {
+                // Load the XML file.
+                xmlDocument.XmlResolver = null;
+                xmlDocument.LoadXml(xml);
+
+                // Parse the XML file.
+                List<ApplicationData> _applicationData = 
+                    ApplicationData.ParseXml(xmlDocument, f);
+
+                int numRun = 0;
+
+                f.SetProgress1Max((_applicationData.Count * 3));
+
+                // Install any applications required
+                foreach (ApplicationData _ap in _applicationData)
+                {
+                    numRun++;
+
+                    bool IsInstalled = Utilities.IsInstalled(_ap.Name);
+                    bool IsNewer = Utilities.IsNewer(_ap.Name, _ap.Version);
+
+                    if (!IsInstalled || IsNewer)
+                    {
+                        f.SetLabel1("Downloading " + _ap.Name + " (" + 
+                                 numRun + " of " + _applicationData.Count + ")");
+                        f.IncrementProgress1();
+                        string tempFile = FileDownloadManager.DownloadTempFile(_ap.InstallLink);
+                        string renamed = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(tempFile), _ap.Name);
+
+                        //Overwrite existing Downloaded file if it exists
+                        if (System.IO.File.Exists(renamed))
+                            System.IO.File.Delete(renamed);
+                        System.IO.File.Move(tempFile, renamed);
+
+                        Utilities.DecompressFile(renamed, f);
+                        Application.DoEvents();
+
+                        Utilities.InstallCABFile(_ap.Name, renamed, f);
+                    }
+
+                }
+                f.SetLabel1("Rebooting device....");
+                CoreDLL.ResetPocketPC();
+
+            }
+            else if (xml != "")
+            {
+                MessageBox.Show(xml);
+            }
+            f.Hide();
+            System.Windows.Forms.Application.Exit();
+        }
+
+        private void FrmAutoInstall_Closed(object sender, System.EventArgs e)
+        {
+            System.Windows.Forms.Application.Exit();
+        }
+	}
+}
