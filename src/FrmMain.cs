@@ -709,7 +709,7 @@ namespace DeviceUpdate
 		private int ShortestTimeoutInterval()
 		{
 			int interval = 1000;
-			RegistryKey key = Registry.LocalMachine.OpenSubKey("\\SYSTEM\\CurrentControlSet\\Control\\Power");
+			RegistryKey key = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Power");
 			object batt = key.GetValue("BattPowerOff");
 			object ext = key.GetValue("ExtPowerOff");
 			object screen = key.GetValue("ScreenPowerOff");
