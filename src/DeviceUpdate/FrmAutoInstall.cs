@@ -51,7 +51,6 @@ namespace DeviceUpdate
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.ClientSize = new System.Drawing.Size(240, 268);
             this.ControlBox = false;
-            this.Menu = this.mainMenu1;
             this.MinimizeBox = false;
             this.Name = "FrmAutoInstall";
             this.Text = "Device Update";
