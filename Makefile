@@ -15,10 +15,10 @@ build:
 	mkdir -p stubs/device/bin
 	gcc -shared -fPIC -Wall -o stubs/device/bin/libcoredll.so stubs/device/coredll.c
 
-# Starts the stand-in server on port $(1), runs $(2), stops the server, keeps $(2)'s exit code.
-with_server = mono $(SERVER) $(1) & server=$$!; \
+# Starts the stand-in server on port $(1), runs $(2), stops the server when $(2) ends.
+with_server = mono $(SERVER) $(1) & trap "kill $$!" EXIT; \
 	for i in $$(seq 50); do (echo > /dev/tcp/127.0.0.1/$(1)) 2>/dev/null && break; sleep 0.2; done; \
-	$(2); rc=$$?; kill $$server; exit $$rc
+	$(2)
 
 test: build
 	rm -rf obj/registry obj/tmp && mkdir -p obj/tmp && cp -r stubs/device/registry obj/registry
