@@ -87,7 +87,7 @@ static class Server
 		else if (path.StartsWith("/deviceupdate/files/") && path.EndsWith(".gz"))
 		{
 			string name = Path.GetFileName(path.Substring(0, path.Length - 3));
-			Send(context, Gzip(File.ReadAllBytes(Path.Combine(Path.Combine(dataFolder, "files"), name))));
+			Send(context, Gzip(File.ReadAllBytes(Path.Combine(dataFolder, "files", name))));
 		}
 		else
 		{
