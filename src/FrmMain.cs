@@ -94,7 +94,7 @@ namespace DeviceUpdate
 				this.menuSkipStartupWarning.Checked = true;
 			}
             key = Registry.LocalMachine.CreateSubKey("Security\\Policies\\Policies");
-            _SkipWarning = key.GetValue("0000101a").ToString();
+            _SkipWarning = Convert.ToString(key.GetValue("0000101a"));
             if (_SkipWarning == "0")
             {
                 this.menuPromptForInstall.Checked = true;

@@ -24,6 +24,8 @@ namespace DeviceUpdate.Tests
 				Ui.ResetDevice("0");
 				Ui.SetInstalled("TaskManager", "10");
 				Ui.SetInstalled("Sudoku", "4");
+				// A device without the unsigned-install policy starts as well.
+				Registry.LocalMachine.OpenSubKey("Security\\Policies\\Policies", true).DeleteValue("0000101a", false);
 				FrmMain form = Ui.StartMain();
 				Assert.Contains("downloads data from the Internet", Ui.Messages[0]);
 				TreeView tv = Ui.Find<TreeView>(form, "tv");

@@ -101,7 +101,7 @@ namespace DeviceUpdate.Tests
 		}
 
 		/// <summary>
-		/// A fresh device: nothing installed, the given options.
+		/// A fresh device: nothing installed, the given options, the seed's policy.
 		/// </summary>
 		public static void ResetDevice(string skipStartupWarning)
 		{
@@ -109,6 +109,7 @@ namespace DeviceUpdate.Tests
 			RegistryKey options = Registry.LocalMachine.CreateSubKey("Software\\DeviceUpdate");
 			options.SetValue("SkipStartupWarning", skipStartupWarning);
 			options.SetValue("UseShellInstall", "0");
+			Registry.LocalMachine.CreateSubKey("Security\\Policies\\Policies").SetValue("0000101a", 1);
 		}
 
 		public static void SetInstalled(string name, string version)
