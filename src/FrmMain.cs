@@ -137,7 +137,7 @@ namespace DeviceUpdate
 				if (appData.Type == "Unsupported Device")
 				{
                     MessageBox.Show("Your device is not currently supported. Please try again later, or check the web site: http://www.deviceupdate.example/deviceupdate for more information.");
-					new Exception("not supported device");
+					throw new Exception("not supported device");
 				}
 
 				string app;

@@ -49,10 +49,9 @@ namespace DeviceUpdate.Tests
 					Assert.Equal(new[] { "FirmwareFix v2.1" }, Ui.Texts(tv.Nodes[0].Nodes));
 
 					Environment.SetEnvironmentVariable("DEVICE_OEMINFO", "Unknown Phone");
-					tv = Ui.Find<TreeView>(Ui.StartMain(), "tv");
+					// The start stops there: nothing is offered to install.
+					Assert.ThrowsAny<Exception>(() => Ui.StartMain());
 					Assert.Contains("not currently supported", Ui.Messages[0]);
-					// The entry has no appversion: the name stands alone.
-					Assert.Equal(new[] { "Unknown Phone" }, Ui.Texts(tv.Nodes[0].Nodes));
 				}
 				finally
 				{
