@@ -618,6 +618,7 @@ namespace DeviceUpdate
 			switch(e.KeyCode)
 			{
 				case Keys.Enter:
+					if (tv.SelectedNode == null) break;
 					if (tv.SelectedNode.Checked)
 					{
 						tv.SelectedNode.Checked = false;

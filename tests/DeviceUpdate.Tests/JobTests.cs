@@ -101,12 +101,15 @@ namespace DeviceUpdate.Tests
 			{
 				Ui.ResetDevice("1");
 				TreeView tv = Ui.Find<TreeView>(Ui.StartMain(), "tv");
+				Action enter = () => typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.Invoke(tv.FindForm(), new object[] { new KeyEventArgs(Keys.Enter) });
+				tv.SelectedNode = null;
+				enter();
 				TreeNode games = tv.Nodes[0];
 				games.Checked = true;
 				Assert.True(games.Nodes[0].Checked && games.Nodes[1].Checked);
 				tv.SelectedNode = games.Nodes[0];
-				typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-					.Invoke(tv.FindForm(), new object[] { new KeyEventArgs(Keys.Enter) });
+				enter();
 				Assert.False(games.Nodes[0].Checked);
 			});
 		}
