@@ -637,6 +637,7 @@ namespace DeviceUpdate
 			{
 				this.DetailsPanel.Visible = false;
 				this.InfoBtn.Text = "Program Info";
+				pb_0star.Visible = pb_1star.Visible = pb_2star.Visible = pb_3star.Visible = pb_4star.Visible = pb_5star.Visible = false;
 				return;
 			}
 

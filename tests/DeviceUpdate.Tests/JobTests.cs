@@ -132,6 +132,11 @@ namespace DeviceUpdate.Tests
 				Assert.Equal("Back", info.Text);
 				info.PerformClick();
 				Assert.False(Ui.Find<Panel>(form, "DetailsPanel").Visible);
+				// The next application shows its own rating alone.
+				tv.SelectedNode = tv.Nodes[0].Nodes[1];
+				info.PerformClick();
+				Assert.True(Ui.Find<PictureBox>(form, "pb_3star").Visible);
+				Assert.False(Ui.Find<PictureBox>(form, "pb_4star").Visible);
 			});
 		}
 
