@@ -15,8 +15,8 @@ namespace DeviceUpdate
         private static int FILE_DEVICE_HAL = 0x00000101;
         private static int IOCTL_HAL_GET_DEVICEID = (FILE_DEVICE_HAL) << 16 | (FILE_ANY_ACCESS) << 14 | (21) << 2 | (METHOD_BUFFERED);
 
-        private const UInt32 SPI_GETPLATFORMTYPE = (UInt32) 0x00000101;  
-        private const UInt32 SPI_GETOEMINFO = (UInt32) 0x00000102;  
+        private const UInt32 SPI_GETPLATFORMTYPE = 0x00000101;  
+        private const UInt32 SPI_GETOEMINFO = 0x00000102;  
         private const Int32 ERROR_NOT_SUPPORTED = 0x00000032;  
         private const Int32 ERROR_INSUFFICIENT_BUFFER = 0x0000007A;
 
@@ -69,7 +69,7 @@ namespace DeviceUpdate
         /// </summary>
         [DllImport("coredll.dll", EntryPoint="SystemParametersInfo")]
         private static extern int SystemParametersInfo(UInt32 uiAction, UInt32 uiParam,
-                                                       StringBuilder pvParam, UInt32 fWiniIni);
+                                                       StringBuilder pvParam, UInt32 fWinIni);
 
         
         /// <summary>
@@ -119,7 +119,7 @@ namespace DeviceUpdate
         /// <param name="Access">Access Method</param>
         private static int CTL_CODE(int DeviceType, int Func, int Method, int Access)
         {
-            return (int)(DeviceType << 16) | (Access << 14) | (Func << 2) | Method;
+            return (DeviceType << 16) | (Access << 14) | (Func << 2) | Method;
         }
 
 
