@@ -75,17 +75,17 @@ namespace DeviceUpdate
 
         private void FrmAutoInstall_Load(object sender, System.EventArgs e)
         {
-            FrmStatus f = new FrmStatus();
-            f.SetProgress1Max(3);
-            f.Show();
+            FrmStatus frmStatus = new FrmStatus();
+            frmStatus.SetProgress1Max(3);
+            frmStatus.Show();
             Application.DoEvents();
 
-            f.SetLabel1("Loading autoinstall data... Please Wait...");
+            frmStatus.SetLabel1("Loading autoinstall data... Please Wait...");
 
-            string serialNumber = CoreDLL.GetUniqueID();
+            string deviceId = CoreDLL.GetUniqueID();
 
             string xml = FileDownloadManager.DownloadToString(
-                "http://updates.example/deviceupdate/client/autoinstall.xml?deviceid=" + serialNumber);
+                "http://updates.example/deviceupdate/client/autoinstall.xml?deviceid=" + deviceId);
 
             if (xml.StartsWith("<?xml version"))
             {
@@ -94,42 +94,42 @@ namespace DeviceUpdate
                 xmlDocument.LoadXml(xml);
 
                 // Parse the XML file.
-                List<ApplicationData> _applicationData = 
-                    ApplicationData.ParseXml(xmlDocument, f);
+                List<ApplicationData> applications = 
+                    ApplicationData.ParseXml(xmlDocument, frmStatus);
 
                 int numRun = 0;
 
-                f.SetProgress1Max((_applicationData.Count * 3));
+                frmStatus.SetProgress1Max(applications.Count * 3);
 
                 // Install any applications required
-                foreach (ApplicationData _ap in _applicationData)
+                foreach (ApplicationData appData in applications)
                 {
                     numRun++;
 
-                    bool IsInstalled = Utilities.IsInstalled(_ap.Name);
-                    bool IsNewer = Utilities.IsNewer(_ap.Name, _ap.Version);
+                    bool isInstalled = Utilities.IsInstalled(appData.Name);
+                    bool isNewer = Utilities.IsNewer(appData.Name, appData.Version);
 
-                    if (!IsInstalled || IsNewer)
+                    if (!isInstalled || isNewer)
                     {
-                        f.SetLabel1("Downloading " + _ap.Name + " (" + 
-                                 numRun + " of " + _applicationData.Count + ")");
-                        f.IncrementProgress1();
-                        string tempFile = FileDownloadManager.DownloadTempFile(_ap.InstallLink);
-                        string renamed = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(tempFile), _ap.Name);
+                        frmStatus.SetLabel1("Downloading " + appData.Name + " (" + 
+                                 numRun + " of " + applications.Count + ")");
+                        frmStatus.IncrementProgress1();
+                        string tempFile = FileDownloadManager.DownloadTempFile(appData.InstallLink);
+                        string renamed = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(tempFile), appData.Name);
 
                         //Overwrite existing Downloaded file if it exists
                         if (System.IO.File.Exists(renamed))
                             System.IO.File.Delete(renamed);
                         System.IO.File.Move(tempFile, renamed);
 
-                        Utilities.DecompressFile(renamed, f);
+                        Utilities.DecompressFile(renamed, frmStatus);
                         Application.DoEvents();
 
-                        Utilities.InstallCABFile(_ap.Name, renamed, f);
+                        Utilities.InstallCABFile(appData.Name, renamed, frmStatus);
                     }
 
                 }
-                f.SetLabel1("Rebooting device....");
+                frmStatus.SetLabel1("Rebooting device....");
                 CoreDLL.ResetPocketPC();
 
             }
@@ -137,7 +137,7 @@ namespace DeviceUpdate
             {
                 MessageBox.Show(xml);
             }
-            f.Hide();
+            frmStatus.Hide();
             System.Windows.Forms.Application.Exit();
         }
 
