@@ -73,19 +73,18 @@ namespace DeviceUpdate
 
 		private void Form1_Load(object sender, System.EventArgs e)
 		{
-			int timeout = ShortestTimeoutInterval();
-			resetTimer.Interval = timeout;
+			resetTimer.Interval = ShortestTimeoutInterval();
 			resetTimer.Enabled = true;
 			Application.DoEvents();
-			string _SkipWarning;
+			string value;
 			RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\DeviceUpdate");
-            _SkipWarning = (string)key.GetValue("UseShellInstall");
-			if(_SkipWarning == "1")
+            value = (string)key.GetValue("UseShellInstall");
+			if(value == "1")
 			{
 				this.menuPromptForInstall.Checked = true;
 			}
-            _SkipWarning = (string)key.GetValue("SkipStartupWarning");
-			if(_SkipWarning != "1")
+            value = (string)key.GetValue("SkipStartupWarning");
+			if(value != "1")
 			{
 				MessageBox.Show("This application downloads data from the Internet. To reduce costs, connect to the internet using either ActiveSync or Wifi.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
@@ -94,8 +93,8 @@ namespace DeviceUpdate
 				this.menuSkipStartupWarning.Checked = true;
 			}
             key = Registry.LocalMachine.CreateSubKey("Security\\Policies\\Policies");
-            _SkipWarning = Convert.ToString(key.GetValue("0000101a"));
-            if (_SkipWarning == "0")
+            value = Convert.ToString(key.GetValue("0000101a"));
+            if (value == "0")
             {
                 this.menuPromptForInstall.Checked = true;
             }
@@ -778,16 +777,16 @@ namespace DeviceUpdate
 
 		private void mnuCheckRegistration_Click(object sender, EventArgs e)
 		{
-			string did = CoreDLL.GetUniqueID();
-			string result = FileDownloadManager.DownloadToString("http://www.deviceupdate.example/deviceupdate/client/registration-check.pl?deviceid=" + did);
+			string deviceId = CoreDLL.GetUniqueID();
+			string result = FileDownloadManager.DownloadToString("http://www.deviceupdate.example/deviceupdate/client/registration-check.pl?deviceid=" + deviceId);
 			MessageBox.Show(result,"Registration Check",MessageBoxButtons.OK,MessageBoxIcon.None);
 		}
 		#endregion
 
 		private void mnuForceAutoInstall_Click(object sender, EventArgs e)
 		{
-			FrmAutoInstall _FrmAutoInstall = new FrmAutoInstall();
-			_FrmAutoInstall.Show();
+			FrmAutoInstall _frmAutoInstall = new FrmAutoInstall();
+			_frmAutoInstall.Show();
 		}
 	}
 }

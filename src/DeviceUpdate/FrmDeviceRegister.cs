@@ -86,8 +86,8 @@ namespace DeviceUpdate
 				MessageBox.Show("Please enter the e-mail address of your account.", "Register Device");
 				return;
 			}
-			string did = CoreDLL.GetUniqueID();
-			string result = FileDownloadManager.DownloadToString("http://www.deviceupdate.example/deviceupdate/client/register.pl?deviceid=" + did + "&email=" + Uri.EscapeDataString(this.txtEmail.Text.Trim()));
+			string deviceId = CoreDLL.GetUniqueID();
+			string result = FileDownloadManager.DownloadToString("http://www.deviceupdate.example/deviceupdate/client/register.pl?deviceid=" + deviceId + "&email=" + Uri.EscapeDataString(this.txtEmail.Text.Trim()));
 			MessageBox.Show(result, "Register Device", MessageBoxButtons.OK, MessageBoxIcon.None);
 			this.Close();
 		}
