@@ -14,15 +14,15 @@ namespace DeviceUpdate
 	public class FrmMain : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem mnuInstall;
+		private System.Windows.Forms.MenuItem mnuMenu;
+		private System.Windows.Forms.MenuItem mnuExit;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.TreeView tv;
 		private Dictionary<string, TreeNode> typeTreeNodes = new Dictionary<string,TreeNode>();
 
 		private List<ApplicationData> applicationsToDownload = new List<ApplicationData>();
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem mnuAbout;
 		private System.Windows.Forms.Button InfoBtn;
 		private System.Windows.Forms.Panel DetailsPanel;
 		private System.Windows.Forms.TextBox AppDescription;
@@ -44,10 +44,10 @@ namespace DeviceUpdate
 		XmlDocument xmlDocument = new XmlDocument();
 		public bool RebootRequired = false;
         private System.Windows.Forms.Timer resetTimer;
-        private MenuItem menuItem5;
+        private MenuItem mnuOptions;
         private MenuItem menuPromptForInstall;
         private MenuItem menuSkipStartupWarning;
-        private MenuItem menuItem6;
+        private MenuItem mnuMyDevices;
         private MenuItem DeviceRegister;
         private MenuItem mnuCheckRegistration;
         private MenuItem mnuForceAutoInstall;
@@ -55,7 +55,7 @@ namespace DeviceUpdate
 		public FrmMain()
 		{
 			InitializeComponent();	
-			this.Resize+=new EventHandler(Form1_Resize);
+			this.Resize+=new EventHandler(FrmMain_Resize);
 			Application.DoEvents();
 		}
 
@@ -71,7 +71,7 @@ namespace DeviceUpdate
 			base.Dispose( disposing );
 		}
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void FrmMain_Load(object sender, System.EventArgs e)
 		{
 			resetTimer.Interval = ShortestTimeoutInterval();
 			resetTimer.Enabled = true;
@@ -310,17 +310,17 @@ namespace DeviceUpdate
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DeviceUpdate.FrmMain));
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.mnuInstall = new System.Windows.Forms.MenuItem();
+			this.mnuMenu = new System.Windows.Forms.MenuItem();
+			this.mnuAbout = new System.Windows.Forms.MenuItem();
+			this.mnuOptions = new System.Windows.Forms.MenuItem();
 			this.menuPromptForInstall = new System.Windows.Forms.MenuItem();
 			this.menuSkipStartupWarning = new System.Windows.Forms.MenuItem();
-			this.menuItem6 = new System.Windows.Forms.MenuItem();
+			this.mnuMyDevices = new System.Windows.Forms.MenuItem();
 			this.DeviceRegister = new System.Windows.Forms.MenuItem();
 			this.mnuCheckRegistration = new System.Windows.Forms.MenuItem();
 			this.mnuForceAutoInstall = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.mnuExit = new System.Windows.Forms.MenuItem();
 			this.label1 = new System.Windows.Forms.Label();
 			this.tv = new System.Windows.Forms.TreeView();
 			this.InfoBtn = new System.Windows.Forms.Button();
@@ -341,32 +341,32 @@ namespace DeviceUpdate
 			// 
 			// mainMenu1
 			// 
-			this.mainMenu1.MenuItems.Add(this.menuItem1);
-			this.mainMenu1.MenuItems.Add(this.menuItem2);
+			this.mainMenu1.MenuItems.Add(this.mnuInstall);
+			this.mainMenu1.MenuItems.Add(this.mnuMenu);
 			// 
-			// menuItem1
+			// mnuInstall
 			// 
-			this.menuItem1.Text = "Install";
-			this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+			this.mnuInstall.Text = "Install";
+			this.mnuInstall.Click += new System.EventHandler(this.mnuInstall_Click);
 			// 
-			// menuItem2
+			// mnuMenu
 			// 
-			this.menuItem2.MenuItems.Add(this.menuItem4);
-			this.menuItem2.MenuItems.Add(this.menuItem5);
-			this.menuItem2.MenuItems.Add(this.menuItem6);
-			this.menuItem2.MenuItems.Add(this.menuItem3);
-			this.menuItem2.Text = "Menu";
+			this.mnuMenu.MenuItems.Add(this.mnuAbout);
+			this.mnuMenu.MenuItems.Add(this.mnuOptions);
+			this.mnuMenu.MenuItems.Add(this.mnuMyDevices);
+			this.mnuMenu.MenuItems.Add(this.mnuExit);
+			this.mnuMenu.Text = "Menu";
 			// 
-			// menuItem4
+			// mnuAbout
 			// 
-			this.menuItem4.Text = "&About";
-			this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			this.mnuAbout.Text = "&About";
+			this.mnuAbout.Click += new System.EventHandler(this.mnuAbout_Click);
 			// 
-			// menuItem5
+			// mnuOptions
 			// 
-			this.menuItem5.MenuItems.Add(this.menuPromptForInstall);
-			this.menuItem5.MenuItems.Add(this.menuSkipStartupWarning);
-			this.menuItem5.Text = "Options";
+			this.mnuOptions.MenuItems.Add(this.menuPromptForInstall);
+			this.mnuOptions.MenuItems.Add(this.menuSkipStartupWarning);
+			this.mnuOptions.Text = "Options";
 			// 
 			// menuPromptForInstall
 			// 
@@ -378,12 +378,12 @@ namespace DeviceUpdate
 			this.menuSkipStartupWarning.Text = "Skip Startup Warning";
 			this.menuSkipStartupWarning.Click += new System.EventHandler(this.menuSkipStartupWarning_Click);
 			// 
-			// menuItem6
+			// mnuMyDevices
 			// 
-			this.menuItem6.MenuItems.Add(this.DeviceRegister);
-			this.menuItem6.MenuItems.Add(this.mnuCheckRegistration);
-			this.menuItem6.MenuItems.Add(this.mnuForceAutoInstall);
-			this.menuItem6.Text = "My Devices";
+			this.mnuMyDevices.MenuItems.Add(this.DeviceRegister);
+			this.mnuMyDevices.MenuItems.Add(this.mnuCheckRegistration);
+			this.mnuMyDevices.MenuItems.Add(this.mnuForceAutoInstall);
+			this.mnuMyDevices.Text = "My Devices";
 			// 
 			// DeviceRegister
 			// 
@@ -400,10 +400,10 @@ namespace DeviceUpdate
 			this.mnuForceAutoInstall.Text = "Force Autoinstall Now";
 			this.mnuForceAutoInstall.Click += new System.EventHandler(this.mnuForceAutoInstall_Click);
 			// 
-			// menuItem3
+			// mnuExit
 			// 
-			this.menuItem3.Text = "E&xit";
-			this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+			this.mnuExit.Text = "E&xit";
+			this.mnuExit.Click += new System.EventHandler(this.mnuExit_Click);
 			// 
 			// label1
 			// 
@@ -551,8 +551,8 @@ namespace DeviceUpdate
 			this.Menu = this.mainMenu1;
 			this.Name = "FrmMain";
 			this.Text = "Device Update";
-			this.Load += new System.EventHandler(this.Form1_Load);
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
+			this.Load += new System.EventHandler(this.FrmMain_Load);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FrmMain_KeyDown);
 			this.DetailsPanel.ResumeLayout(false);
 			this.ResumeLayout(false);
 
@@ -562,23 +562,23 @@ namespace DeviceUpdate
 
 
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void mnuInstall_Click(object sender, System.EventArgs e)
 		{
 			DownloadApplicationsToUpdate();
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void mnuExit_Click(object sender, System.EventArgs e)
 		{
 			Application.Exit();
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void mnuAbout_Click(object sender, System.EventArgs e)
 		{
 			FrmAbout _frmAbout = new FrmAbout();
 			_frmAbout.Show();
 		}
 
-		private void Form1_Resize(object sender, EventArgs e)
+		private void FrmMain_Resize(object sender, EventArgs e)
 		{
 			int adj=0;
 
@@ -612,7 +612,7 @@ namespace DeviceUpdate
 			
 		}
 
-		private void Form1_KeyDown(object sender, KeyEventArgs e)
+		private void FrmMain_KeyDown(object sender, KeyEventArgs e)
 		{
 			switch(e.KeyCode)
 			{
